@@ -100,7 +100,7 @@ namespace LormeDor.Front.Plugins.AllaNor.WebApiClient
                 HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
                 var responseStr = new StreamReader(resp.GetResponseStream()).ReadToEnd();
                 
-                if (String.IsNullOrEmpty(responseStr)) return new ApiHoldResponse() { Status = "error", Offer = "Response had no Body" };
+                if (String.IsNullOrEmpty(responseStr)) return new ApiHoldResponse() { Status = "error", Error = "Response had no Body" };
 
                 var respDeserialized = JsonConvert.DeserializeObject<ApiHoldResponse>(responseStr);
                 
