@@ -72,6 +72,7 @@ namespace LormeDor.Front.Plugins.AllaNor.WebApiClient
             try
             {
                 HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
+                resp.Close();
                 PluginContext.Log.Info("Logout Success");
             }
             catch (WebException ex)
