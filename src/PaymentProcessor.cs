@@ -59,7 +59,11 @@ namespace LormeDor.Front.Plugins.AllaNor
                     bool decision = viewManager.ShowYesNoPopup("К заказу уже привязан гость", "Продолжить работу с данным гостем?");
                     if (!decision)
                     {
-                        if(_checkinCache.Contains(orderId)) _checkinCache.Delete(orderId);
+                        if(_checkinCache.Contains(orderId))
+                        {
+                            AllaNorApiClient.Cancel(_checkinCache.GetById(orderId).OfferId);
+                            _checkinCache.Delete(orderId);
+                        }
                         throw new PaymentActionCancelledException();
                     }
                     else
@@ -92,9 +96,12 @@ namespace LormeDor.Front.Plugins.AllaNor
                     PluginContext.Log.Error("Couldn`t find product with item number " + holdResponse.Offer);
                     UI.MessagePopup.ShowPopup("Не удалось найти продукт с артикулом " + holdResponse.Offer);
                     AllaNorApiClient.Cancel(cardNumberResult.Number.ToString());
+                    throw new OperationCanceledException();
                 }
                 else
                 {
+                    // the kept guest's check-in is replaced, so its hold is released
+                    if (checkinToAdd != null) AllaNorApiClient.Cancel(checkinToAdd.OfferId);
                     checkinToAdd = new OrderCheckin()
                     {
                         ProductId = product.Id,

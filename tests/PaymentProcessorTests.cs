@@ -61,7 +61,7 @@ namespace LormeDor.Front.Plugins.AllaNor.Tests
         public void Hold_without_a_product_of_its_article_is_cancelled_and_the_payment_then_fails()
         {
             _host.Products.Clear();
-            CollectData();
+            Assert.Throws<PaymentActionFailedException>(() => CollectData());
             Assert.Contains("Не удалось найти продукт с артикулом ART-" + _certificate, _host.Messages);
             Assert.Equal("ok", AllaNorApiClient.Hold(_certificate).Status);
             AllaNorApiClient.Cancel(_certificate);
@@ -76,10 +76,27 @@ namespace LormeDor.Front.Plugins.AllaNor.Tests
             _cashier.Number = null;
             Assert.Throws<PaymentActionCancelledException>(() => CollectData());
 
+            AllaNorApiClient.Hold(_certificate);
             _cache.Add(_order.Id, new OrderCheckin { OfferId = _certificate });
             _cashier.KeepGuest = false;
             Assert.Throws<PaymentActionCancelledException>(() => CollectData());
             Assert.False(_cache.Contains(_order.Id));
+            Assert.Equal("ok", AllaNorApiClient.Hold(_certificate).Status);
+        }
+
+        [Fact]
+        public void Keeping_the_guest_and_holding_another_certificate_cancels_the_earlier_hold()
+        {
+            CollectData();
+            OnPaymentAdded();
+            var other = Stand.NewCertificate();
+            _host.Products.Add(new Product { Number = "ART-" + other, Price = 700m });
+            _cashier.Number = long.Parse(other);
+            _cashier.KeepGuest = true;
+            CollectData();
+            OnPaymentAdded();
+            Assert.Equal(other, _cache.GetById(_order.Id).OfferId);
+            Assert.Equal("ok", AllaNorApiClient.Hold(_certificate).Status);
         }
 
         [Fact]
