@@ -28,6 +28,17 @@ namespace LormeDor.Front.Plugins.AllaNor.Tests
             }
         }
 
+        [Theory]
+        [InlineData("")]
+        [InlineData("{\"3f2504e0-4f89-11d3-9a0c-0305e82c3301\":{\"Offer")]
+        public void Empty_or_cut_off_file_starts_an_empty_cache(string content)
+        {
+            var host = Stand.NewHost();
+            File.WriteAllText(Path.Combine(host.GetDataStorageDirectoryPath(), "checkincache.json"), content);
+            using (var cache = new OrderCheckinCache())
+                Assert.False(cache.Contains(Guid.Parse("3f2504e0-4f89-11d3-9a0c-0305e82c3301")));
+        }
+
         [Fact]
         public void Add_of_a_present_order_and_changes_of_an_absent_one_throw()
         {

@@ -32,10 +32,17 @@ namespace LormeDor.Front.Plugins.AllaNor.Cache
             if (File.Exists(_cacheFilePath))
             {
                 PluginContext.Log.Info($"Loading checking cache from file {_cacheFilePath}...");
-                // A malformed file makes this throw, and a file holding only "null" leaves the
-                // result null, so the ToDictionary call below fails and construction stops.
-                var deserializeObject = JsonConvert.DeserializeObject<Dictionary<Guid, OrderCheckin>>(File.ReadAllText(_cacheFilePath));
-                _dictionary =  new ConcurrentDictionary<Guid, OrderCheckin>(deserializeObject.ToDictionary(t => t.Key, t => t.Value));
+                // A malformed file, or an empty one or one holding only "null", starts an empty cache.
+                Dictionary<Guid, OrderCheckin> deserializeObject = null;
+                try
+                {
+                    deserializeObject = JsonConvert.DeserializeObject<Dictionary<Guid, OrderCheckin>>(File.ReadAllText(_cacheFilePath));
+                }
+                catch (JsonException ex)
+                {
+                    PluginContext.Log.Error($"Could not read checkin cache file {_cacheFilePath}", ex);
+                }
+                _dictionary =  new ConcurrentDictionary<Guid, OrderCheckin>((deserializeObject ?? new Dictionary<Guid, OrderCheckin>()).ToDictionary(t => t.Key, t => t.Value));
                 foreach (var entry in _dictionary)
                 {
                     PluginContext.Log.Info($"Order Id : {entry.Key} Payment Id : {entry.Value.PaymentItemId} Offer Id : {entry.Value.OfferId}");
