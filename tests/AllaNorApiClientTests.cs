@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using LormeDor.Front.Plugins.AllaNor.WebApiClient;
 using Xunit;
 
@@ -44,7 +45,7 @@ namespace LormeDor.Front.Plugins.AllaNor.Tests
             Stand.NewHost();
             var certificate = Stand.NewCertificate();
             AllaNorApiClient.Hold(certificate);
-            AllaNorApiClient.Logout();
+            typeof(AllaNorApiClient).GetField("_token", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "unknown");
             var ex = Assert.Throws<WebException>(() => AllaNorApiClient.Cancel(certificate));
             Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)ex.Response).StatusCode);
             Assert.Equal("ok", AllaNorApiClient.Cancel(certificate).Status);

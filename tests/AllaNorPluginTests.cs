@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using LormeDor.Front.Plugins.AllaNor.WebApiClient;
 using Resto.Front.Api.V6;
 using Resto.Front.Api.V6.Data.Orders;
@@ -29,14 +28,15 @@ namespace LormeDor.Front.Plugins.AllaNor.Tests
             Assert.Equal("ok", AllaNorApiClient.Hold(certificate).Status);
 
             plugin.Dispose();
-            Assert.Throws<WebException>(() => AllaNorApiClient.Cancel(certificate));
+            Assert.Contains("Logout Success", log.Infos);
         }
 
         private class RecordingLog : ILog
         {
             public List<string> Errors { get; } = new List<string>();
+            public List<string> Infos { get; } = new List<string>();
 
-            public void Info(string message) { }
+            public void Info(string message) => Infos.Add(message);
 
             public void Error(string message) => Errors.Add(message);
 

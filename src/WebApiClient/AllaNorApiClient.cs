@@ -35,6 +35,7 @@ namespace LormeDor.Front.Plugins.AllaNor.WebApiClient
             {
                 HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
                 var responseStr = new StreamReader(resp.GetResponseStream()).ReadToEnd();
+                resp.Close();
 
                 var respDeserialized = JsonConvert.DeserializeObject<ApiLoginResponse>(responseStr);
                 
@@ -42,11 +43,11 @@ namespace LormeDor.Front.Plugins.AllaNor.WebApiClient
                 PluginContext.Log.Info("Status " + respDeserialized?.Status);
                 PluginContext.Log.Info("---------------------");
                 
-                if (respDeserialized.Status == "ok")
+                if (respDeserialized?.Status == "ok")
                 {
                     _token = respDeserialized.Token;
                 }
-                else throw new Exception("Status " + respDeserialized.Status);
+                else throw new Exception("Status " + respDeserialized?.Status);
             }
             catch (WebException ex)
             {
@@ -73,6 +74,7 @@ namespace LormeDor.Front.Plugins.AllaNor.WebApiClient
             {
                 HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
                 resp.Close();
+                _token = null;
                 PluginContext.Log.Info("Logout Success");
             }
             catch (WebException ex)
@@ -100,6 +102,7 @@ namespace LormeDor.Front.Plugins.AllaNor.WebApiClient
             {
                 HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
                 var responseStr = new StreamReader(resp.GetResponseStream()).ReadToEnd();
+                resp.Close();
                 
                 if (String.IsNullOrEmpty(responseStr)) return new ApiHoldResponse() { Status = "error", Error = "Response had no Body" };
 
@@ -141,6 +144,7 @@ namespace LormeDor.Front.Plugins.AllaNor.WebApiClient
                 HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
                 
                 var responseStr = new StreamReader(resp.GetResponseStream()).ReadToEnd();
+                resp.Close();
 
                 if (string.IsNullOrEmpty(responseStr)) return new ApiResponse { Status = "error", ErrorMessage = "Что - то пошло не так ..."};
 
@@ -181,6 +185,7 @@ namespace LormeDor.Front.Plugins.AllaNor.WebApiClient
                 HttpWebResponse resp = (HttpWebResponse) req.GetResponse();
                 
                 var responseStr = new StreamReader(resp.GetResponseStream()).ReadToEnd();
+                resp.Close();
 
                 if (string.IsNullOrEmpty(responseStr)) return new ApiResponse { Status = "error", ErrorMessage = "Response had no Body"};
 
