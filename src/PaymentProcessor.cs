@@ -244,9 +244,9 @@ namespace LormeDor.Front.Plugins.AllaNor
             if (checkinToAdd != null)
             {
                 IProduct product = operationService.GetProductById(checkinToAdd.ProductId);
-                Decimal num = product.Price;
+                decimal price = product.Price;
 
-                operationService.ChangePaymentItemSum(num, num, num, paymentItem, order, Extensions.GetCredentials(operationService));
+                operationService.ChangePaymentItemSum(price, price, price, paymentItem, order, operationService.GetCredentials());
                 
                 checkinToAdd.PaymentItemId = paymentItem.Id;
                 
