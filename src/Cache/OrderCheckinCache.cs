@@ -33,16 +33,16 @@ namespace LormeDor.Front.Plugins.AllaNor.Cache
             {
                 PluginContext.Log.Info($"Loading checking cache from file {_cacheFilePath}...");
                 // A malformed file, or an empty one or one holding only "null", starts an empty cache.
-                Dictionary<Guid, OrderCheckin> deserializeObject = null;
+                Dictionary<Guid, OrderCheckin> savedCheckins = null;
                 try
                 {
-                    deserializeObject = JsonConvert.DeserializeObject<Dictionary<Guid, OrderCheckin>>(File.ReadAllText(_cacheFilePath));
+                    savedCheckins = JsonConvert.DeserializeObject<Dictionary<Guid, OrderCheckin>>(File.ReadAllText(_cacheFilePath));
                 }
                 catch (JsonException ex)
                 {
                     PluginContext.Log.Error($"Could not read checkin cache file {_cacheFilePath}", ex);
                 }
-                _dictionary =  new ConcurrentDictionary<Guid, OrderCheckin>((deserializeObject ?? new Dictionary<Guid, OrderCheckin>()).ToDictionary(t => t.Key, t => t.Value));
+                _dictionary = new ConcurrentDictionary<Guid, OrderCheckin>(savedCheckins ?? new Dictionary<Guid, OrderCheckin>());
                 foreach (var entry in _dictionary)
                 {
                     PluginContext.Log.Info($"Order Id : {entry.Key} Payment Id : {entry.Value.PaymentItemId} Offer Id : {entry.Value.OfferId}");
